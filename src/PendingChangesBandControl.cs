@@ -22,8 +22,6 @@ using com.ibm.team.filesystem.ui.handlers;
 using com.ibm.team.filesystem.ui.resources;
 using com.ibm.team.filesystem.ui.uiutil;
 using com.ibm.team.filesystem.ui.util;
-using com.ibm.team.foundation.client;
-using com.ibm.team.foundation.common;
 using com.ibm.team.foundation.core.operationrunner;
 using com.ibm.team.foundation.ui;
 using com.ibm.team.foundation.ui.client;
@@ -31,14 +29,9 @@ using com.ibm.team.foundation.ui.handlers;
 using com.ibm.team.foundation.ui.registry;
 using com.ibm.team.foundation.ui.util;
 using com.ibm.team.foundation.ui.wpf;
-using com.ibm.team.links.common.log;
 using com.ibm.team.repository.client;
-using com.ibm.team.repository.client.internalimpl;
-using com.ibm.team.repository.common;
-using com.ibm.team.scm.@internal.common.dto;
 using com.ibm.team.scm.ui.wizards;
 using com.ibm.team.scm.ui.wizards.loadrepositoryworkspace;
-using com.ibm.team.scm.ui.addremovewizard;
 using com.ibm.team.RTC.NET.diagnostic;
 using System.Windows.Threading;
 using com.ibm.team.filesystem.rest.client.resource;
@@ -189,23 +182,29 @@ namespace com.ibm.team.filesystem.ui
         {
             CommandHandler checkInAllCommandHandler = new CheckInAllHandler(this);
             this.CommandBindings.Add(checkInAllCommandHandler.Binding);
+            this.Button_CheckIn_All.Command = checkInAllCommandHandler.Command;
 
             CommandHandler deliverCommandHandler = new DeliverHandler(this);
             this.CommandBindings.Add(deliverCommandHandler.Binding);
+            this.Button_Deliver_All.Command = deliverCommandHandler.Command;
 
             // Unlike the other handlers, the accept handler also receives the default operation
             // context manager.
             CommandHandler acceptCommandHandler = new AcceptHandler(this, FilesystemOperationContextManager.DefaultInstance);
             this.CommandBindings.Add(acceptCommandHandler.Binding);
+            this.Button_Accept_All.Command = acceptCommandHandler.Command;
 
             CommandHandler expandChildrenHandler = new ExpandChildrenHandler(this);
             this.CommandBindings.Add(expandChildrenHandler.Binding);
+            this.Button_Expand_ChangeSet.Command = expandChildrenHandler.Command;
 
             CommandHandler collapseChildrenHandler = new CollapseChildrenHandler(this);
             this.CommandBindings.Add(collapseChildrenHandler.Binding);
+            this.Button_Collapse_All.Command = collapseChildrenHandler.Command;
 
             CommandHandler fileSearchHandler = new FileSearchHandler(this);
             this.CommandBindings.Add(fileSearchHandler.Binding);
+            this.Button_Search.Command = fileSearchHandler.Command;
 
             // The TOOLBAR parameter lets each handler tell toolbar invocations apart from its
             // other command sources.

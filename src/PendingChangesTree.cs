@@ -38,7 +38,7 @@ namespace com.ibm.team.filesystem.ui
                 AddChangeSets(root, PCTreeItemType.SuspendedChangeSet, "Suspended: ", workspace.Suspended);
                 if (workspace.Unresolved.Count > 0)
                 {
-                    AddFiles(new PCTreeItem(PCTreeItemType.UnresolvedFolder, "Unresolved", null, root), workspace.Unresolved);
+                    AddFiles(new PCTreeItem(PCTreeItemType.UnresolvedFolder, "Unresolved", workspace, root), workspace.Unresolved);
                 }
                 roots.Add(root);
             }
