@@ -12,7 +12,7 @@ namespace com.ibm.team.filesystem.ui.tests
     public class RefreshTests
     {
         /// <summary>
-        /// Two shared folders; cs2 is outgoing, cs3 incoming; on disk one file modified, one
+        /// Two shared folders; cs2 is outgoing, cs3 incoming, cs4 suspended; on disk one file modified, one
         /// deleted, one added.
         /// </summary>
         public static string Setup(Sandboxes s, bool loggedIn = true)
@@ -22,12 +22,13 @@ namespace com.ibm.team.filesystem.ui.tests
                 id = "repo-1",
                 loggedIn,
                 streams = new Dictionary<string, string[]> { { "main", new[] { "cs1", "cs3" } } },
-                workspaces = new Dictionary<string, object> { { "ws1", new { name = "Mine", stream = "main", changeSets = new[] { "cs1", "cs2" } } }, { "ws2", new { name = "Other", stream = "main", changeSets = new[] { "cs1", "cs3" } } } },
+                workspaces = new Dictionary<string, object> { { "ws1", new { name = "Mine", stream = "main", changeSets = new[] { "cs1", "cs2" }, suspended = new[] { "cs4" } } }, { "ws2", new { name = "Other", stream = "main", changeSets = new[] { "cs1", "cs3" } } } },
                 changeSets = new Dictionary<string, object>
                 {
                     { "cs1", new { comment = "first", changes = new Dictionary<string, string> { { "a/one.txt", "1" }, { "a/two.txt", "2" }, { "b/three.txt", "3" } } } },
                     { "cs2", new { comment = "second", changes = new Dictionary<string, string> { { "b/four.txt", "4" } } } },
-                    { "cs3", new { comment = "third", changes = new Dictionary<string, string> { { "a/five.txt", "5" } } } }
+                    { "cs3", new { comment = "third", changes = new Dictionary<string, string> { { "a/five.txt", "5" } } } },
+                    { "cs4", new { comment = "paused", changes = new Dictionary<string, string> { { "a/one.txt", "1 paused" } } } }
                 }
             });
             string sandbox = s.Sandbox("sandbox", "ws1", new[] { "a", "b" }, new[] { "cs1", "cs2" });
@@ -49,6 +50,7 @@ namespace com.ibm.team.filesystem.ui.tests
             List<PCTreeItem> roots = PendingChangesRefreshManager.ComputeRoots(Setup(new Sandboxes()), ComputeChanges.NONE);
 
             Assert.Equal("WorkspaceItem Mine [OutgoingChangeSet Outgoing: second [AddedItem four.txt], IncomingChangeSet Incoming: third [AddedItem five.txt], "
+                + "SuspendedChangeSet Suspended: paused [ModifiedItem one.txt], "
                 + "UnresolvedFolder Unresolved [ModifiedItem one.txt, DeletedItem two.txt, AddedItem new.txt]]", Describe(Assert.Single(roots)));
         }
 

@@ -206,7 +206,11 @@ namespace com.ibm.team.filesystem.client
             Dictionary<string, string> after = Apply(s.Repository, changeSetIds);
             foreach (ChangeDTO change in Diff(Apply(s.Repository, s.Data.Loaded), after))
             {
-                File.Delete(Path.Combine(s.Root, change.OldPath ?? change.Path));
+                string old = Path.Combine(s.Root, change.OldPath ?? change.Path);
+                if (File.Exists(old))
+                {
+                    File.Delete(old);
+                }
                 if (change.Kind != ChangeKind.Deleted)
                 {
                     string file = Path.Combine(s.Root, change.Path);
