@@ -595,7 +595,7 @@ namespace com.ibm.team.filesystem.ui
         /// </summary>
         public override void SetDataContext(PCTreeItem dataContext)
         {
-            TreeView_PendingChanges.DataContext = this.ViewDataContext; ;
+            TreeView_PendingChanges.DataContext = this.ViewDataContext;
         }
 
         /// <summary>
@@ -867,7 +867,7 @@ namespace com.ibm.team.filesystem.ui
             // Selects the item under the pointer before the context menu opens, so
             // OnContextMenuOpening sees it as the selection. A click outside any item leaves the
             // selection unchanged.
-            TreeViewItem tvi = CustomTreeView.FindParentTreeViewItem(e.OriginalSource as DependencyObject) as TreeViewItem;
+            TreeViewItem tvi = CustomTreeView.FindParentTreeViewItem(e.OriginalSource as DependencyObject);
             if (tvi != null)
             {
                 tvi.IsSelected = true;
@@ -898,11 +898,9 @@ namespace com.ibm.team.filesystem.ui
             if (selection.Count == 1)
             {
                 PCTreeItem pcItem = selection[0] as PCTreeItem;
+                if (pcItem != null && pcItem.Type == PCTreeItemType.RootItem)
                 {
-                    if (pcItem != null && pcItem.Type == PCTreeItemType.RootItem)
-                    {
-                        return;
-                    }
+                    return;
                 }
             }
 
@@ -987,7 +985,7 @@ namespace com.ibm.team.filesystem.ui
         /// <summary>
         /// Does nothing until SetHelpProvider has supplied a provider.
         /// </summary>
-        private void HelpButton_Click(object sender, System.Windows.RoutedEventArgs e)
+        private void HelpButton_Click(object sender, RoutedEventArgs e)
         {
             if (this.HelpProvider != null)
             {
